@@ -165,6 +165,7 @@ namespace IXVANOR.CamData.Repository
                                 // Not wrapped in using, because it is handed back to the caller.
                                 var memStream = new MemoryStream();
                                 zipEntry.Extract(memStream);
+                                memStream.Position = 0;
                                 stream = memStream;
                             }
                         }

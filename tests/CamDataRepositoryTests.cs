@@ -155,6 +155,18 @@ namespace IXVANOR.CamData.Repository.Tests
         }
 
         [Fact]
+        public async Task ExtractBitmapFromPackageGivesThePictureToRead()
+        {
+            using (var repository = new CamDataRepositoryV4(_dataFilePath, false))
+            using (var picture = await repository.ExtractBitmapFromPackage("T1"))
+            {
+                var read = new MemoryStream();
+                picture.CopyTo(read);
+                Assert.Equal(Picture, read.ToArray());
+            }
+        }
+
+        [Fact]
         public async Task ExtractBitmapFromPackageWithoutPictureGivesAnEmptyStream()
         {
             using (var repository = new CamDataRepositoryV4(_dataFilePath, false))
