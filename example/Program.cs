@@ -19,7 +19,8 @@ namespace IXVANOR.CamData.Example
                     Console.WriteLine($"Machine {machine.Id}: {machine.Name}");
                 }
 
-                foreach (var simpleToolList in repository.GetToolLists())
+                var toolLists = repository.GetToolLists();
+                foreach (var simpleToolList in toolLists)
                 {
                     var toolList = repository.GetMappedToolList(simpleToolList.Id);
                     Console.WriteLine($"Tool list {toolList.Id} on machine {toolList.MachineId} for {toolList.WorkpieceDescription}:");
@@ -29,7 +30,7 @@ namespace IXVANOR.CamData.Example
                     }
                 }
 
-                var toolId = repository.GetToolList(repository.GetToolLists()[0].Id).ToolIds[0];
+                var toolId = repository.GetToolList(toolLists[0].Id).ToolIds[0];
                 foreach (var toolState in repository.GetToolStates(toolId))
                 {
                     Console.WriteLine($"Tool {toolId} state: {toolState.State}");
