@@ -150,15 +150,15 @@ namespace IXVANOR.CamData.Repository
                 {
                     // The package stream is disposed when this block ends, so the entry must be
                     // fully copied into memory before that.
-                    using (var stream2 = await DataService.GetFilePackageAsync(toolId, MappingFileType.Picture))
+                    using (var packageStream = await DataService.GetFilePackageAsync(toolId, MappingFileType.Picture))
                     {
                         // ZipFile.Read needs the whole package readable from this stream.
                         // Disposing the ZipFile does not touch the extracted copy in memStream.
-                        using (ZipFile zip1 = ZipFile.Read(stream2))
+                        using (ZipFile zipFile = ZipFile.Read(packageStream))
                         {
                             // Only the first entry is used; any further entries in the picture
                             // package are ignored.
-                            var zipEntry = zip1.Entries.FirstOrDefault();
+                            var zipEntry = zipFile.Entries.FirstOrDefault();
 
                             if (zipEntry != null)
                             {
