@@ -64,12 +64,11 @@ namespace IXVANOR.CamData.Repository
         }
         
         /// <summary>
-        /// Assumes the service object implements IDisposable; the cast throws InvalidCastException
-        /// otherwise. Disposing the repository also disposes the service it was given.
+        /// Disposing the repository also disposes the service it was given.
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)DataService).Dispose();
+            DataService.Dispose();
         }
 
         /// <summary>
