@@ -325,8 +325,7 @@ namespace IXVANOR.CamData.Repository
             {
                 // Reading Result blocks like Wait and wraps a failure in AggregateException, which
                 // the catch below unwraps.
-                var t = Task.Run(action).Result;
-                return t;
+                return Task.Run(action).Result;
             }
             catch (AggregateException e)
             {
