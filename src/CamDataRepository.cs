@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -175,7 +176,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public System.Collections.Generic.List<SolidConverterFileInfo> GetFileInfos(string assetId)
+        public List<SolidConverterFileInfo> GetFileInfos(string assetId)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving File Infos"))
             {
@@ -183,7 +184,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
         
-        public async Task<System.Collections.Generic.List<SolidConverterFileInfo>> GetFileInfosAsync(string assetId)
+        public async Task<List<SolidConverterFileInfo>> GetFileInfosAsync(string assetId)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving File Infos Async"))
             {
@@ -191,7 +192,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
         
-        public System.Collections.Generic.IReadOnlyCollection<Tool> GetTools(RequestFilter requestFilter)
+        public IReadOnlyCollection<Tool> GetTools(RequestFilter requestFilter)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving Tools"))
             {
@@ -199,7 +200,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public async Task<System.Collections.Generic.IReadOnlyCollection<Tool>> GetToolsAsync(RequestFilter requestFilter)
+        public async Task<IReadOnlyCollection<Tool>> GetToolsAsync(RequestFilter requestFilter)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving Tools Async"))
             {
@@ -278,7 +279,7 @@ namespace IXVANOR.CamData.Repository
         /// The empty-string defaults are passed to the service unchanged. How an empty filter is
         /// treated is up to the service.
         /// </summary>
-        public System.Collections.Generic.List<SimpleToolList> GetToolLists(
+        public List<SimpleToolList> GetToolLists(
             string materialId = "",
             string machineId = "",
             string ncProgramId = "",
@@ -296,7 +297,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public async Task<System.Collections.Generic.List<SimpleToolList>> GetToolListsAsync(
+        public async Task<List<SimpleToolList>> GetToolListsAsync(
             string materialId = "",
             string machineId = "",
             string ncProgramId = "",
@@ -356,7 +357,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public System.Collections.Generic.List<Machine> GetMachines()
+        public List<Machine> GetMachines()
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving Machines"))
             {
@@ -364,7 +365,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public async Task<System.Collections.Generic.List<Machine>> GetMachinesAsync()
+        public async Task<List<Machine>> GetMachinesAsync()
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving Machines Async"))
             {
@@ -372,7 +373,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public System.Collections.Generic.List<ToolState> GetToolStates(string toolId)
+        public List<ToolState> GetToolStates(string toolId)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving Tool States"))
             {
@@ -380,7 +381,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public async Task<System.Collections.Generic.List<ToolState>> GetToolStatesAsync(string toolId)
+        public async Task<List<ToolState>> GetToolStatesAsync(string toolId)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving Tool States Async"))
             {
