@@ -120,7 +120,7 @@ namespace IXVANOR.CamData.Repository
             }
         }
 
-        public Task<Stream> GetFilePackageAsync(String assetId, MappingFileType? fileTypeFilter = null)
+        public Task<Stream> GetFilePackageAsync(string assetId, MappingFileType? fileTypeFilter = null)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Retrieving File Package Async"))
             {
@@ -134,7 +134,7 @@ namespace IXVANOR.CamData.Repository
         /// returned, so callers get an empty stream and never null. The caller owns the returned
         /// stream and must dispose it.
         /// </summary>
-        public async Task<Stream> ExtractBitmapFromPackage(String toolId)
+        public async Task<Stream> ExtractBitmapFromPackage(string toolId)
         {
             using (new ActivityScope(Logger.Source, "CamDataRepository: Extracting Bitmap From Package Async"))
             {
